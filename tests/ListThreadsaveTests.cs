@@ -44,5 +44,24 @@ namespace torneTec.EIF.Tools.Tests
             Assert.Equal(new[] { 0, 10, 20, 30, 40 }, copy);
             Assert.Equal(5, list.Count);
         }
+
+        [Fact]
+        public void WithoutThreadActsAsLockedList()
+        {
+            ListThreadsave<string> list = new ListThreadsave<string>(new List<string> { "a", "b" });
+            list.Add("c");
+            list.Insert(0, "z");
+            list.Remove("b");
+            Assert.Equal("z,a,c", string.Join(",", list));
+            Assert.Equal(2, list.IndexOf("c"));
+            Assert.Equal(-1, list.IndexOf("q"));
+            bool found = list.Contains("q");
+            Assert.False(found);
+            list[1] = "y";
+            list.RemoveAt(0);
+            Assert.Equal("y,c", string.Join(",", list));
+            list.Clear();
+            Assert.Empty(list);
+        }
     }
 }

@@ -368,14 +368,14 @@ namespace torneTec.EIF.Tools.Thread
 
         /// <summary>
         /// Returns true once more than index items exist. Polls every WaitForNewDataMs (about 10 ms
-        /// sleeps in between) while Th is alive; returns false without waiting when there is no
-        /// thread.
+        /// sleeps in between) while Th is alive; answers from the current count without waiting
+        /// when there is no thread.
         /// </summary>
         public bool WaitForNewData(int index)
         {
             if (Th == null)
             {
-                return false;
+                return index < CountCurrent;
             }
             int ci = 0;
             // CountCurrent is read before IsAlive is checked, so items added just before Th ends
