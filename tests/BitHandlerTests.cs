@@ -29,5 +29,18 @@ namespace torneTec.EIF.Tools.Tests
             Assert.Throws<NotSupportedException>(() => BitHandler.ConvertValueU(1UL, 0, 0, 65, BE));
             Assert.Throws<NotSupportedException>(() => BitHandler.ConvertValueU(1UL, 0, 0, 8, BitHandler.Flags.unsigned));
         }
+
+        [Fact]
+        public void GetBitsCutsFieldLeftAligned()
+        {
+            Assert.Equal(new byte[] { 0xAB }, BitHandler.GetBits(new byte[] { 0x55, 0x80 }, 0, 1, 8));
+            Assert.Equal(new byte[] { 0x48, 0xD1 }, BitHandler.GetBits(new byte[] { 0x12, 0x34, 0x56 }, 0, 2, 16));
+            Assert.Equal(new byte[] { 0xB0 }, BitHandler.GetBits(new byte[] { 0xAB }, 0, 4, 4));
+            Assert.Equal(new byte[] { 0xBC }, BitHandler.GetBits(new byte[] { 0xAB, 0xCD }, 0, 4, 8));
+            Assert.Equal(new byte[] { 0xF3 }, BitHandler.GetBits(new byte[] { 0xAB, 0xCD }, 0, 6, 8));
+            Assert.Equal(new byte[] { 0x12, 0x34 }, BitHandler.GetBits(new byte[] { 0xFF, 0x12, 0x34 }, 1, 0, 16));
+            Assert.Equal(0xABUL, BitHandler.GetBitsU(0xABCD, 1, 0, 8));
+            Assert.Equal(0xCUL, BitHandler.GetBitsU(0xABCD, 0, 4, 4));
+        }
     }
 }

@@ -275,14 +275,17 @@ namespace torneTec.EIF.Tools.Dataaspect
             {
                 for (int index = 0; index < end - 1; index++)
                 {
-                    Result[index] = (byte)((Result[index] << (int)offset) & UpperBitsMask8[offset]);
-                    Result[index] |= (byte)((Result[index + 1] >> (int)offsetshr) & ~UpperBitsMask8[offset]);
+                    Result[index] = (byte)((Result[index] << (int)offset) & UpperBitsMask8[offsetshr]);
+                    Result[index] |= (byte)((Result[index + 1] >> (int)offsetshr) & ~UpperBitsMask8[offsetshr]);
                 }
                 // Handles the last Byte
-                Result[end - 1] = (byte)((Result[end - 1] << (int)offset) & UpperBitsMask8[offset]);
-                // When the field is not byte aligned, the last byte takes bits from the byte after
-                // the copied range, so Content must hold one more byte there.
-                Result[end - 1] |= (byte)((Content.ElementAt((int)(start + end)) >> (int)offsetshr) & ~UpperBitsMask8[offset]);
+                Result[end - 1] = (byte)((Result[end - 1] << (int)offset) & UpperBitsMask8[offsetshr]);
+                // Only a field that reaches past the copied range takes its last bits from the
+                // byte after it.
+                if (offset + NoOfBits > end * 8)
+                {
+                    Result[end - 1] |= (byte)((Content.ElementAt((int)(start + end)) >> (int)offsetshr) & ~UpperBitsMask8[offsetshr]);
+                }
             }
             return Result;
         }
