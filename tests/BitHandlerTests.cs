@@ -42,5 +42,56 @@ namespace torneTec.EIF.Tools.Tests
             Assert.Equal(0xABUL, BitHandler.GetBitsU(0xABCD, 1, 0, 8));
             Assert.Equal(0xCUL, BitHandler.GetBitsU(0xABCD, 0, 4, 4));
         }
+
+        [Fact]
+        public void ConvertValueUReadsBigEndian()
+        {
+            Assert.Equal(0x1234UL, BitHandler.ConvertValueU(new byte[] { 0x12, 0x34 }, 0, 0, 16, BE));
+            Assert.Equal(0xABUL, BitHandler.ConvertValueU(new byte[] { 0xAB }, 0, 0, 8, BE));
+            Assert.Equal(0x12345678UL, BitHandler.ConvertValueU(new byte[] { 0xFF, 0x12, 0x34, 0x56, 0x78 }, 1, 0, 32, BE));
+            Assert.Equal(0x1234UL, BitHandler.ConvertValueU(new byte[] { 0xFF, 0x12, 0x34 }, 0, 8, 16, BE));
+            Assert.Equal(0xABCUL, BitHandler.ConvertValueU(new byte[] { 0x0A, 0xBC }, 0, 0, 12, BE));
+            Assert.Equal(0xAUL, BitHandler.ConvertValueU(new byte[] { 0xAB }, 0, 4, 4, BE));
+            Assert.Equal(0xBUL, BitHandler.ConvertValueU(new byte[] { 0xAB }, 0, 0, 4, BE));
+            Assert.Equal(0xABCUL, BitHandler.ConvertValueU(new byte[] { 0xAB, 0xCD }, 0, 4, 12, BE));
+        }
+
+        [Fact]
+        public void ConvertValueUReadsLittleEndian()
+        {
+            Assert.Equal(0xABCUL, BitHandler.ConvertValueU(new byte[] { 0xBC, 0x0A }, 0, 0, 12, LE));
+            Assert.Equal(0xBUL, BitHandler.ConvertValueU(new byte[] { 0xAB }, 0, 0, 4, LE));
+            Assert.Equal(0xABCUL, BitHandler.ConvertValueU(new byte[] { 0xFF, 0xBC, 0x0A }, 0, 8, 12, LE));
+            Assert.Equal(0x1234UL, BitHandler.ConvertValueU(new byte[] { 0x34, 0x12 }, 0, 0, 16, LE));
+            Assert.Equal(0x12345678UL, BitHandler.ConvertValueU(new byte[] { 0xFF, 0x78, 0x56, 0x34, 0x12 }, 1, 0, 32, LE));
+            Assert.Throws<NotSupportedException>(() => BitHandler.ConvertValueU(new byte[] { 0xAB }, 0, 0, 8, LE | BitHandler.Flags.signed));
+        }
+
+        [Fact]
+        public void ConvertValueUReadsBackWhatItWrote()
+        {
+            const UInt64 value = 0xF1E2D3C4B5A69788;
+            for (uint bits = 1; bits <= 64; bits++)
+            {
+                UInt64 expected = bits == 64 ? value : value & ((1UL << (int)bits) - 1);
+                foreach (BitHandler.Flags flags in new[] { BE, LE })
+                {
+                    byte[] bytes = BitHandler.ConvertValueU(value, 0, 0, bits, flags).ToArray();
+                    Assert.Equal(expected, BitHandler.ConvertValueU(bytes, 0, 0, bits, flags));
+                }
+            }
+        }
+
+        [Fact]
+        public void ConvertValueSSignExtends()
+        {
+            Assert.Equal(-1L, BitHandler.ConvertValueS(new byte[] { 0x0F, 0xFF }, 0, 0, 12, BitHandler.Flags.endian_big | BitHandler.Flags.signed));
+            Assert.Equal(-1L, BitHandler.ConvertValueS(new byte[] { 0xFF, 0x0F }, 0, 0, 12, BitHandler.Flags.endian_little | BitHandler.Flags.signed));
+            Assert.Equal(0x7FFL, BitHandler.ConvertValueS(new byte[] { 0x07, 0xFF }, 0, 0, 12, BitHandler.Flags.endian_big | BitHandler.Flags.signed));
+            Assert.Equal(-1L, BitHandler.ConvertUnsignedToSigned(0xFF, 8));
+            Assert.Equal(-128L, BitHandler.ConvertUnsignedToSigned(0x80, 8));
+            Assert.Equal(127L, BitHandler.ConvertUnsignedToSigned(0x7F, 8));
+            Assert.Throws<NotSupportedException>(() => BitHandler.ConvertValueS(new byte[] { 0xFF }, 0, 0, 8, BE));
+        }
     }
 }

@@ -165,13 +165,16 @@ namespace torneTec.EIF.Tools.Dataaspect
         {
             UInt64 RetVal = 0;
             uint bitsoffset = Begin & 7;
-            uint bitstail = (NumberOfBits + Begin) % 7;
+            uint bitstail = (NumberOfBits + Begin) & 7;
             uint contentoffsetbegin = Offset + (Begin / 8);
             uint numByes = (NumberOfBits - bitsoffset) / 8;
             uint contentoffsetend = contentoffsetbegin + numByes;
             if (0 < bitstail)
             {
-                RetVal = (UInt64)(Content.ElementAt((int)Offset) & LowerBitsMask8[bitstail]);
+                RetVal = (UInt64)(Content.ElementAt((int)contentoffsetbegin) & LowerBitsMask8[bitstail]);
+                // The whole bytes follow the leading partial byte.
+                contentoffsetbegin++;
+                contentoffsetend++;
             }
             for (int index = (int)contentoffsetbegin; index < contentoffsetend; index++)
             {
@@ -195,7 +198,7 @@ namespace torneTec.EIF.Tools.Dataaspect
             uint contentoffsetend = contentoffsetbegin + numByes;
             if (0 < bitstail)
             {
-                RetVal = (UInt64)(Content.ElementAt((int)contentoffsetend - 1) & UpperBitsMask8[bitstail]) >> (int)bitstail;
+                RetVal = (UInt64)(Content.ElementAt((int)contentoffsetend) & LowerBitsMask8[bitstail]);
             }
             for (int index = (int)contentoffsetend; index > contentoffsetbegin; index--)
             {
