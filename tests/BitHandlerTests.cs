@@ -93,5 +93,32 @@ namespace torneTec.EIF.Tools.Tests
             Assert.Equal(127L, BitHandler.ConvertUnsignedToSigned(0x7F, 8));
             Assert.Throws<NotSupportedException>(() => BitHandler.ConvertValueS(new byte[] { 0xFF }, 0, 0, 8, BE));
         }
+
+        static BitHandler.CompareResult Compare(byte[] value1, byte[] value2, byte numberOfBits, BitHandler.Flags flags, uint offset1 = 0, byte[] mask = null)
+        {
+            return BitHandler.CompareBits(value1, value2, mask ?? new byte[] { 0xFF, 0xFF }, numberOfBits, offset1, 0, flags);
+        }
+
+        [Fact]
+        public void CompareBitsBigEndian()
+        {
+            Assert.Equal(BitHandler.CompareResult.equal, Compare(new byte[] { 0x12, 0x34 }, new byte[] { 0x12, 0x34 }, 16, BE));
+            Assert.Equal(BitHandler.CompareResult.value2bigger, Compare(new byte[] { 0x12, 0x34 }, new byte[] { 0x13, 0x00 }, 16, BE));
+            Assert.Equal(BitHandler.CompareResult.value2bigger, Compare(new byte[] { 0xAB, 0xC0 }, new byte[] { 0xAB, 0xD0 }, 12, BE));
+            Assert.Equal(BitHandler.CompareResult.error, Compare(new byte[] { 0x12 }, new byte[] { 0x12 }, 8, BitHandler.Flags.endian_big));
+        }
+
+        [Fact]
+        public void CompareBitsLittleEndian()
+        {
+            Assert.Equal(BitHandler.CompareResult.equal, Compare(new byte[] { 0x34, 0x12 }, new byte[] { 0x34, 0x12 }, 16, LE));
+            Assert.Equal(BitHandler.CompareResult.value1bigger, Compare(new byte[] { 0x35, 0x12 }, new byte[] { 0x34, 0x12 }, 16, LE));
+            Assert.Equal(BitHandler.CompareResult.value2bigger, Compare(new byte[] { 0xFF, 0x12 }, new byte[] { 0x00, 0x13 }, 16, LE));
+            Assert.Equal(BitHandler.CompareResult.equal, Compare(new byte[] { 0x35, 0x12 }, new byte[] { 0x34, 0x12 }, 16, LE, 0, new byte[] { 0x00, 0xFF }));
+            Assert.Equal(BitHandler.CompareResult.equal, Compare(new byte[] { 0x00, 0x34, 0x12 }, new byte[] { 0x34, 0x12 }, 16, LE, 1));
+            Assert.Equal(BitHandler.CompareResult.value2bigger, Compare(new byte[] { 0xC0, 0xAB }, new byte[] { 0xD0, 0xAB }, 12, LE));
+            Assert.Equal(BitHandler.CompareResult.equal, Compare(new byte[] { 0xC0, 0xAB }, new byte[] { 0xD0, 0xAB }, 12, LE, 0, new byte[] { 0x00, 0xFF }));
+            Assert.Equal(BitHandler.CompareResult.equal, Compare(new byte[] { 0xC5, 0xAB }, new byte[] { 0xC0, 0xAB }, 12, LE));
+        }
     }
 }

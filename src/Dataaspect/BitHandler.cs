@@ -368,7 +368,9 @@ namespace torneTec.EIF.Tools.Dataaspect
         {
             byte numberOfByte = (byte)(numberOfBits >> 3);
             byte remainingBits = (byte)(numberOfBits & 7);
-            for (int index = numberOfByte; index > 0; index--)
+            // The whole bytes follow the partial byte of leftover bits, or start at 0 without it.
+            int lowest = (0 < remainingBits) ? 1 : 0;
+            for (int index = numberOfByte - 1 + lowest; index >= lowest; index--)
             {
                 byte value1 = Value1.ElementAt(index + (int)offset1);
                 byte value2 = Value2.ElementAt(index + (int)offset2);
@@ -390,8 +392,8 @@ namespace torneTec.EIF.Tools.Dataaspect
             {
                 byte value1 = Value1.ElementAt((int)offset1);
                 byte value2 = Value2.ElementAt((int)offset2);
-                byte mask = Mask.ElementAt((int)numberOfByte);
-                if ((value1 & mask & LowerBitsMask8[remainingBits]) == (value2 & mask & LowerBitsMask8[remainingBits]))
+                byte mask = Mask.ElementAt(0);
+                if ((value1 & mask & UpperBitsMask8[remainingBits]) == (value2 & mask & UpperBitsMask8[remainingBits]))
                 {
                     return CompareResult.equal;
                 }
@@ -404,7 +406,7 @@ namespace torneTec.EIF.Tools.Dataaspect
                     return CompareResult.value2bigger;
                 }
             }
-            return CompareResult.error;
+            return CompareResult.equal;
         }
     }
 }
