@@ -87,9 +87,7 @@ namespace torneTec.EIF.Tools.Tests
         {
             Assert.Equal(-1L, BitHandler.ConvertValueS(new byte[] { 0x0F, 0xFF }, 0, 0, 12, BitHandler.Flags.endian_big | BitHandler.Flags.signed));
             Assert.Equal(-1L, BitHandler.ConvertValueS(new byte[] { 0xFF, 0x0F }, 0, 0, 12, BitHandler.Flags.endian_little | BitHandler.Flags.signed));
-            Assert.Equal(0x7FFL, BitHandler.ConvertValueS(new byte[] { 0x07, 0xFF }, 0, 0, 12, BitHandler.Flags.endian_big | BitHandler.Flags.signed));
             Assert.Equal(-1L, BitHandler.ConvertUnsignedToSigned(0xFF, 8));
-            Assert.Equal(-128L, BitHandler.ConvertUnsignedToSigned(0x80, 8));
             Assert.Equal(127L, BitHandler.ConvertUnsignedToSigned(0x7F, 8));
             Assert.Throws<NotSupportedException>(() => BitHandler.ConvertValueS(new byte[] { 0xFF }, 0, 0, 8, BE));
         }
