@@ -138,7 +138,7 @@ namespace torneTec.EIF.Tools
                                                 chmToOpen, helpID);
                 MessageBox.Show(errMess, "Help Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 // open the help in "Contents"-mode
-                Help.ShowHelp(ctrl, chmToOpen, HelpNavigator.TableOfContents);
+                OpenContentsHelp(ctrl);
             }
         }
 

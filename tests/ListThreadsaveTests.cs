@@ -43,6 +43,29 @@ namespace torneTec.EIF.Tools.Tests
             list.CopyTo(copy, 0);
             Assert.Equal(new[] { 0, 10, 20, 30, 40 }, copy);
             Assert.Equal(5, list.Count);
+
+            System.Threading.Thread ended = new System.Threading.Thread(() => { });
+            ended.Start();
+            ended.Join();
+            ListThreadsave<int> late = new ListThreadsave<int>(new LateList(), ended, 50, 20);
+            Assert.Equal(new[] { 7 }, late);
+        }
+
+        // Stands for a filler that adds its last item and ends just after the count was read.
+        private class LateList : List<int>, IList<int>
+        {
+            int ICollection<int>.Count
+            {
+                get
+                {
+                    int count = Count;
+                    if (count == 0)
+                    {
+                        Add(7);
+                    }
+                    return count;
+                }
+            }
         }
 
         [Fact]

@@ -377,10 +377,9 @@ namespace torneTec.EIF.Tools.Thread
             {
                 return index < CountCurrent;
             }
-            int ci = 0;
-            // CountCurrent is read before IsAlive is checked, so items added just before Th ends
+            // CountCurrent is read once more after the loop, so items added just before Th ends
             // are still seen by the final check.
-            while (index >= (ci = CountCurrent) && Th.IsAlive)
+            while (index >= CountCurrent && Th.IsAlive)
             {
                 Stopwatch StopWatch = Stopwatch.StartNew();
                 while (StopWatch.ElapsedMilliseconds < WaitForNewDataMs)
@@ -388,7 +387,7 @@ namespace torneTec.EIF.Tools.Thread
                     System.Threading.Thread.Sleep(10);
                 }
             }
-            return index < ci;
+            return index < CountCurrent;
         }
         /// <summary>
         /// Blocks in WaitForDisposeMs slices until Th has stopped; returns at once when there is no
