@@ -39,9 +39,9 @@ namespace torneTec.EIF.Tools
             {
                 if (arg != null)
                 {
-                    Type temp = arg.GetType();
+                    Type argType = arg.GetType();
                     Type schemType = schema[argno];
-                    if ((temp != schemType) && (!schemType.IsAssignableFrom(temp)))
+                    if ((argType != schemType) && (!schemType.IsAssignableFrom(argType)))
                     {
                         return false;
                     }
