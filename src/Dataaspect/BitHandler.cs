@@ -167,8 +167,8 @@ namespace torneTec.EIF.Tools.Dataaspect
             uint bitsoffset = Begin & 7;
             uint bitstail = (NumberOfBits + Begin) & 7;
             uint contentoffsetbegin = Offset + (Begin / 8);
-            uint numByes = (NumberOfBits - bitsoffset) / 8;
-            uint contentoffsetend = contentoffsetbegin + numByes;
+            uint numBytes = (NumberOfBits - bitsoffset) / 8;
+            uint contentoffsetend = contentoffsetbegin + numBytes;
             if (0 < bitstail)
             {
                 RetVal = (UInt64)(Content.ElementAt((int)contentoffsetbegin) & LowerBitsMask8[bitstail]);
@@ -194,8 +194,8 @@ namespace torneTec.EIF.Tools.Dataaspect
             uint bitsoffset = Begin & 7;
             uint bitstail = (NumberOfBits + Begin) & 7;
             uint contentoffsetbegin = Offset + (Begin / 8);
-            uint numByes = (NumberOfBits - bitsoffset) / 8;
-            uint contentoffsetend = contentoffsetbegin + numByes;
+            uint numBytes = (NumberOfBits - bitsoffset) / 8;
+            uint contentoffsetend = contentoffsetbegin + numBytes;
             if (0 < bitstail)
             {
                 RetVal = (UInt64)(Content.ElementAt((int)contentoffsetend) & LowerBitsMask8[bitstail]);
@@ -249,7 +249,7 @@ namespace torneTec.EIF.Tools.Dataaspect
         {
             UInt64 NumberOfBitsLower = LowerBit64[NumberOfBits];
             UInt64 NumberOfBitsLower1Mask = LowerBitsMask64[NumberOfBits-1U];
-            if (((UInt64)0) == (Value & NumberOfBitsLower))  // Positive number
+            if (0 == (Value & NumberOfBitsLower))  // Positive number
             {
                 return (Int64)Value;
             }
@@ -278,16 +278,16 @@ namespace torneTec.EIF.Tools.Dataaspect
             {
                 for (int index = 0; index < end - 1; index++)
                 {
-                    Result[index] = (byte)((Result[index] << (int)offset) & UpperBitsMask8[offsetshr]);
-                    Result[index] |= (byte)((Result[index + 1] >> (int)offsetshr) & ~UpperBitsMask8[offsetshr]);
+                    Result[index] = (byte)((Result[index] << offset) & UpperBitsMask8[offsetshr]);
+                    Result[index] |= (byte)((Result[index + 1] >> offsetshr) & ~UpperBitsMask8[offsetshr]);
                 }
                 // Handles the last Byte
-                Result[end - 1] = (byte)((Result[end - 1] << (int)offset) & UpperBitsMask8[offsetshr]);
+                Result[end - 1] = (byte)((Result[end - 1] << offset) & UpperBitsMask8[offsetshr]);
                 // Only a field that reaches past the copied range takes its last bits from the
                 // byte after it.
                 if (offset + NoOfBits > end * 8)
                 {
-                    Result[end - 1] |= (byte)((Content.ElementAt((int)(start + end)) >> (int)offsetshr) & ~UpperBitsMask8[offsetshr]);
+                    Result[end - 1] |= (byte)((Content.ElementAt((int)(start + end)) >> offsetshr) & ~UpperBitsMask8[offsetshr]);
                 }
             }
             return Result;
@@ -299,11 +299,6 @@ namespace torneTec.EIF.Tools.Dataaspect
         /// </summary>
         public static UInt64 GetBitsU(UInt64 Content, uint Offset, uint Begin, uint NoOfBits)
         {
-            int offset = (int)(Begin & 7);
-            int offsetshr = UpperBitsShift[offset];
-
-            uint start = Begin / 7;
-            uint end = (NoOfBits + 7) / 8;
             Content >>= ((int)(Offset*8)+(int)Begin);
             Content &= LowerBitsMask64[NoOfBits];
             return Content;
@@ -340,7 +335,7 @@ namespace torneTec.EIF.Tools.Dataaspect
             {
                 byte value1 = Value1.ElementAt(numberOfByte + (int)offset1);
                 byte value2 = Value2.ElementAt(numberOfByte + (int)offset2);
-                byte mask = Mask.ElementAt((int)numberOfByte);
+                byte mask = Mask.ElementAt(numberOfByte);
                 // Leftover bits are the top bits of the byte after the whole bytes.
                 if ((value1 & mask & UpperBitsMask8[remainingBits]) == (value2 & mask & UpperBitsMask8[remainingBits]))
                 {
